@@ -1,0 +1,9 @@
+namespace Plugin.Ixtano.App.Wpf.Enums
+{
+	public enum AccessStatus
+	{
+		None,
+		Success,
+		Fail
+	}
+}

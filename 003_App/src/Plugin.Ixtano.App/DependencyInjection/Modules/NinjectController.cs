@@ -1,0 +1,49 @@
+using Ninject;
+using Ninject.Modules;
+using System;
+
+namespace Plugin.Ixtano.App.DependencyInjection.Modules
+{
+	public class NinjectController : IDisposable
+	{
+		private readonly NinjectModule Module;
+
+		public IKernel Kernel { get; private set; }
+
+		public NinjectController(NinjectModule modul)
+		{
+			Module = modul;
+
+			ResetModule();
+		}
+
+		public void ResetModule()
+		{	
+			Kernel = new StandardKernel(new NinjectModule[] { Module });
+		}
+
+		public void SetModule(NinjectModule ninjectModule)
+		{
+			Kernel = new StandardKernel(new NinjectModule[] { ninjectModule });
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				Module?.Dispose();
+			}
+		}
+
+		~NinjectController()
+		{
+			Dispose(false);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Plugin.Ixtano.App.Interfaces
+{
+	public interface IIxtanoPluginConfig
+	{
+		int WaitingForPaymentInMinutes { get; set; }
+	}
+}
