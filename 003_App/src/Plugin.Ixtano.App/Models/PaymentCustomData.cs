@@ -1,0 +1,7 @@
+namespace Plugin.Ixtano.App.Models
+{
+	public class PaymentCustomData<T>
+	{
+		public T Data { get; set; }
+	}
+}

@@ -1,0 +1,195 @@
+using System;
+using System.Linq;
+using Clients.PayMe.Enums;
+using Newtonsoft.Json.Linq;
+using Plugin.Ixtano.App.Extensions.Order;
+using Plugin.Ixtano.App.Extensions.PayMe;
+using Plugin.Ixtano.App.Helpers.Config;
+using Plugin.Ixtano.App.Models;
+using Plugin.Ixtano.App.Processors.Click;
+using Plugin.Ixtano.App.Processors.PayMe;
+using Plugin.Ixtano.App.Wpf.Enums;
+using Plugin.Ixtano.App.Wpf.Models.Configs;
+using Resto.Front.Api.Data.Kitchen;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Exceptions;
+using Resto.Front.Host;
+using Xunit;
+using static Plugin.Tests.PluginFixture;
+
+namespace Plugin.Tests
+{
+    [Collection("plugin")]
+    public class PluginTests
+    {
+        private readonly PluginFixture _fixture;
+
+        public PluginTests(PluginFixture fixture) => _fixture = fixture;
+
+        private FrontHost Host => _fixture.Host;
+
+        private PaymentType Type(string name) => Host.PaymentTypes.Single(type => type.Name == name);
+
+        private Order Order(string phone, params int[] products) =>
+            Host.CreateOrder(phone != null, phone == "-" ? null : phone, products.Select(number => Host.Menu[number - 1]));
+
+        private JToken PaidData(Order order, PaymentType type) =>
+            WaitFor(() => Host.ExternalData(order, type.Id.ToString()) is string json ? JObject.Parse(json)["Data"] : null);
+
+        private string SmsLink(Guid transactionId) =>
+            WaitFor(() => _fixture.Servers.SmsLines.FirstOrDefault(line => line.Contains(transactionId.ToString()))).Split(new[] { ": " }, 2, StringSplitOptions.None)[1];
+
+        private void AssertCooked(Order order)
+        {
+            WaitFor(() => Host.KitchenOrders.Where(kitchen => kitchen.BaseOrderId == order.Id).SelectMany(kitchen => kitchen.Items)
+                .Any(item => item.ProcessingStatus == KitchenOrderItemProcessingStatus.Processing1));
+            Assert.All(order.Items.Cast<CookingItem>(), item => Assert.Equal(OrderItemStatus.CookingStarted, item.Status));
+        }
+
+        [Fact]
+        public void Plugin_stops_on_dispose_and_starts_with_call_centre_processors_buttons_and_start_info_behind_the_licence()
+        {
+            _fixture.Plugin.Dispose();
+            Assert.Empty(Host.Buttons);
+            Assert.True(_fixture.Logged("Plugin stopped."));
+            Host.Journal.Clear();
+
+            _fixture.Plugin = Host.LoadPlugin(typeof(EntryPoint));
+
+            Assert.Equal(new[] { "Ixtano: настройки Ixtano", "Ixtano: настройки Click", "Ixtano: настройки PayMe" }, Host.Buttons.Select(button => button.Caption));
+            Assert.True(_fixture.Logged("[ЛОГ ERROR] \"ClickPaymentProcessor\" was not registered."));
+            Assert.True(_fixture.Logged("Нет лицензии на модуль 21016318: платёжная система 'paymepay' не зарегистрирована."));
+            Assert.True(_fixture.Logged("[ЛОГ INFO] \"ClickCallCenterPaymentProcessor\" was registered."));
+            Assert.True(_fixture.Logged("[ЛОГ INFO] \"PayMeCallCenterPaymentProcessor\" was registered."));
+            Assert.True(_fixture.Logged("[ЛОГ WARN] Start project:\"iiko-ixtano\", version:\"0.5.66\", env:\"dev\""));
+        }
+
+        [Fact]
+        public void Click_call_centre_payment_is_invoiced_guarded_paid_fiscalized_cooked_and_reversed_when_deleted()
+        {
+            var order = Order("998901234567", 1, 2);
+            var type = Type("Click КЦ");
+            Host.AddPayment(order, type);
+            var link = SmsLink(order.Payments[0].Id);
+
+            Assert.False(Host.NavigateToPaymentScreen(order));
+            Assert.True(_fixture.Logged("[ОКНО ОШИБКИ] В заказе присутствуют не оплаченный платеж 'Click КЦ'."));
+
+            ClientsTests.Open(link);
+            var paymentId = (string)PaidData(order, type)["PaymentId"];
+            Assert.Equal("998901234567", (string)PaidData(order, type)["Phone"]);
+            var fiscal = WaitFor(() => _fixture.Servers.Click.FiscalSubmissions.FirstOrDefault(item => item.PaymentId.ToString() == paymentId));
+            Assert.Equal(new[] { "Плов", "Самса" }, fiscal.Items.Select(item => (string)item["Name"]));
+            Assert.Equal(5700000, fiscal.ReceivedEcash);
+            AssertCooked(order);
+            Assert.True(Host.NavigateToPaymentScreen(order));
+
+            Host.RemovePayment(order, type);
+            WaitFor(() => _fixture.Servers.Click.Payments.Single(payment => payment.PaymentId.ToString() == paymentId).Status == -1);
+        }
+
+        [Fact]
+        public void PayMe_call_centre_payment_is_sent_guarded_paid_cooked_and_cancelled_when_deleted()
+        {
+            var order = Order("998935556677", 3);
+            var type = Type("PayMe КЦ");
+            Host.AddPayment(order, type);
+            var receipt = WaitFor(() => _fixture.Servers.PayMe.Receipts.FirstOrDefault(item => (string)item.Account["order_id"] == order.Id.ToString()));
+            var link = WaitFor(() => _fixture.Servers.SmsLines.FirstOrDefault(line => line.Contains(receipt.Id)));
+            Assert.StartsWith("SMS to 998935556677: ", link);
+
+            Assert.False(Host.NavigateToPaymentScreen(order));
+            Assert.True(_fixture.Logged("[ОКНО ОШИБКИ] В заказе присутствуют не оплаченный платеж 'PayMe КЦ'."));
+
+            ClientsTests.Open(link.Split(new[] { ": " }, 2, StringSplitOptions.None)[1]);
+            Assert.Equal(receipt.Id, (string)PaidData(order, type)["ReceiptId"]);
+            AssertCooked(order);
+
+            Host.RemovePayment(order, type);
+            WaitFor(() => receipt.State == (int)ReceiptState.Cancel);
+        }
+
+        [Fact]
+        public void Call_centre_payments_without_phone_with_a_fiscal_error_or_in_the_hall_are_refused()
+        {
+            var noPhone = (DeliveryOrder)Order("-", 1);
+            Host.AddPayment(noPhone, Type("PayMe КЦ"));
+            Assert.Equal("Отсутствует номер телефона, не возможно создать платеж.", WaitFor(() => noPhone.HasProblem ? noPhone.ProblemComment : null));
+
+            var compote = (DeliveryOrder)Order("998901112233", 6);
+            Host.AddPayment(compote, Type("Click КЦ"));
+            Assert.Equal("Предложите гостю другой способ оплаты.Не удалось найти ИКПУ по товару Компот.", WaitFor(() => compote.HasProblem ? compote.ProblemComment : null));
+
+            var hall = Order(null, 1);
+            Host.AddPayment(hall, Type("Click КЦ"));
+            Assert.False(Host.NavigateToPaymentScreen(hall));
+            Assert.True(_fixture.Logged("[ОКНО ОШИБКИ] Тип оплаты Click КЦ не предназначен для использования в зале."));
+        }
+
+        [Fact]
+        public void In_hall_processors_refuse_a_fiscal_error_and_delivery_orders()
+        {
+            var compote = Order(null, 6);
+            Assert.Throws<PaymentActionCancelledException>(() => new ClickPaymentProcessor().CollectData(compote.Id, Type("Click").Id, null, null, Host, null));
+            Assert.True(_fixture.Logged("[ОКНО] Ошибка фискализации: Предложите гостю другой способ оплаты.\n\nНе удалось найти ИКПУ по товару Компот."));
+
+            var delivery = Order("998901112233", 1);
+            var processor = new PayMePaymentProcessor();
+            Assert.Throws<PaymentActionFailedException>(() => processor.CollectData(delivery.Id, Type("PayMe").Id, null, null, Host, null));
+            var item = new PaymentItem { Type = Type("PayMe"), Sum = delivery.ResultSum };
+            delivery.Payments = new[] { item };
+            Assert.Throws<PaymentActionFailedException>(() => processor.OnPaymentAdded(delivery, item, null, Host, null, Host, null));
+            Assert.Empty(delivery.Payments);
+        }
+
+        [Fact]
+        public void In_hall_refunds_reverse_the_recorded_payment_and_fail_when_the_service_refuses()
+        {
+            var order = Order(null, 3);
+            var click = Type("Click");
+            var payment = _fixture.Servers.Click.Pay(Guid.NewGuid().ToString(), order.ResultSum);
+            order.TrySetExternalData(click.Id.ToString(), new ClickPaymentCustomData { PaymentId = payment.PaymentId.ToString() }, Host);
+
+            new ClickPaymentProcessor().ReturnPayment(order.ResultSum, order.Id, click.Id, Guid.NewGuid(), null, null, null, Host, null);
+            Assert.Equal(-1, payment.Status);
+            Assert.Throws<PaymentActionFailedException>(() => new ClickPaymentProcessor().ReturnPayment(order.ResultSum, order.Id, click.Id, Guid.NewGuid(), null, null, null, Host, null));
+
+            var payMe = Type("PayMe");
+            var receiptId = Ixtano.PluginContext.ReceiptClient.CreateReceipt(order.Id.ToString(), order.ResultSum, order.ToDetail(ReceiptType.Prepayment)).Data.Result.Receipt.Id;
+            _fixture.Servers.PayMe.Pay(receiptId);
+            order.TrySetExternalData(payMe.Id.ToString(), new PayMePaymentCustomData { ReceiptId = receiptId }, Host);
+
+            new PayMePaymentProcessor().ReturnPayment(order.ResultSum, order.Id, payMe.Id, Guid.NewGuid(), null, null, null, Host, null);
+            Assert.Equal((int)ReceiptState.Cancel, _fixture.Servers.PayMe.Receipts.Single(receipt => receipt.Id == receiptId).State);
+        }
+
+        [Fact]
+        public void Settings_default_when_missing_and_load_what_was_saved()
+        {
+            var loader = new IxtanoPluginConfigLoader();
+            Assert.Equal(5, loader.Load().WaitingForPaymentInMinutes);
+
+            var config = new PayMeConfigLoader().Load();
+            config.CashRegisterId = "kassa-2";
+            new PayMeConfigLoader().Save(config);
+
+            Assert.Equal("kassa-2", new PayMeConfigLoader().Load().CashRegisterId);
+            Assert.Equal(config.Server, new PayMeConfigLoader().Load().Server);
+            config.CashRegisterId = _fixture.Servers.Settings.PayMe.CashRegisterId;
+            new PayMeConfigLoader().Save(config);
+        }
+
+        [Fact]
+        public void PayMe_settings_check_access_with_the_entered_credentials()
+        {
+            var model = new PayMeConfiguratorModel(Host);
+            model.CheckAccess();
+            WaitFor(() => model.Access == AccessStatus.Success);
+
+            model.CashRegisterPassword = "wrong-password";
+            Assert.Equal(AccessStatus.None, model.Access);
+            model.CheckAccess();
+            WaitFor(() => model.Access == AccessStatus.Fail);
+        }
+    }
+}
