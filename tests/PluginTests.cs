@@ -52,7 +52,10 @@ namespace Plugin.Tests
             _fixture.Plugin.Dispose();
             Assert.Empty(Host.Buttons);
             Assert.True(_fixture.Logged("Plugin stopped."));
-            Host.Journal.Clear();
+            lock (Host.Journal)
+            {
+                Host.Journal.Clear();
+            }
 
             _fixture.Plugin = Host.LoadPlugin(typeof(EntryPoint));
 
