@@ -40,7 +40,7 @@ namespace Plugin.Ixtano.App.Extensions.PayMe
                     {
                         try
                         {
-                            var phone = order.GetExternalData<PayMePaymentCustomData>(paymentItem.Id.ToString())?.Phone;
+                            var phone = order.GetExternalData<PayMePaymentCustomData>(paymentItem.Type.Id.ToString())?.Phone;
                             if (order is IDeliveryOrder deliveryOrder)
                             {
                                 phone = deliveryOrder.Phone;
