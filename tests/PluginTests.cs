@@ -8,8 +8,10 @@ using Plugin.Ixtano.App.Helpers.Config;
 using Plugin.Ixtano.App.Models;
 using Plugin.Ixtano.App.Processors.Click;
 using Plugin.Ixtano.App.Processors.PayMe;
+using Plugin.Ixtano.App.Wpf.Base;
 using Plugin.Ixtano.App.Wpf.Enums;
 using Plugin.Ixtano.App.Wpf.Models.Configs;
+using Plugin.Ixtano.App.Wpf.ViewModels.Configs;
 using Resto.Front.Api.Data.Kitchen;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
@@ -167,19 +169,46 @@ namespace Plugin.Tests
         }
 
         [Fact]
-        public void Settings_default_when_missing_and_load_what_was_saved()
+        public void Ixtano_settings_check_access_and_fail_for_a_terminal_the_service_does_not_hold()
         {
-            var loader = new IxtanoPluginConfigLoader();
-            Assert.Equal(5, loader.Load().WaitingForPaymentInMinutes);
+            BaseViewModel viewModel = new IxtanoConfiguratorViewModel();
+            var model = new IxtanoConfiguratorModel(Host);
+            viewModel.Model = model;
+            model.CheckAccess();
+            WaitFor(() => model.AccessMenuItems == AccessStatus.Success && model.AccessOrganization == AccessStatus.Success);
 
-            var config = new PayMeConfigLoader().Load();
-            config.CashRegisterId = "kassa-2";
-            new PayMeConfigLoader().Save(config);
+            model.TerminalId = "9999";
+            model.CheckAccess();
+            WaitFor(() => model.AccessOrganization == AccessStatus.Fail);
+            Assert.True(_fixture.Logged("Не удалось получить информацию об организации. Введенный id терминала не найден в ответе сервера."));
+        }
 
-            Assert.Equal("kassa-2", new PayMeConfigLoader().Load().CashRegisterId);
-            Assert.Equal(config.Server, new PayMeConfigLoader().Load().Server);
-            config.CashRegisterId = _fixture.Servers.Settings.PayMe.CashRegisterId;
-            new PayMeConfigLoader().Save(config);
+        [Fact]
+        public void Click_settings_save_the_waiting_time_and_click_values_only_for_a_user_with_the_permission()
+        {
+            var saved = new ClickConfigLoader().Load();
+            BaseViewModel viewModel = new ClickConfiguratorViewModel();
+            var model = new ClickConfiguratorModel(Host);
+            viewModel.Model = model;
+            model.WaitingForPaymentInMinutes = 7;
+            model.MerchantUserId = 4242;
+            model.ConfigSave();
+            WaitFor(() => Ixtano.PluginContext.IxtanoPluginConfig.WaitingForPaymentInMinutes == 7);
+            Assert.Equal(4242, new ClickConfigLoader().Load().MerchantUserId);
+
+            Host.Users[0].Permissions.Remove("EDIT_PLUGIN_SETTINGS");
+            viewModel.Model = model = new ClickConfiguratorModel(Host);
+            model.WaitingForPaymentInMinutes = 9;
+            model.ConfigSave();
+            Host.Users[0].Permissions.Add("EDIT_PLUGIN_SETTINGS");
+            Assert.True(_fixture.Logged("[ОКНО ОШИБКИ] У пользователя Администратор нет права EDIT_PLUGIN_SETTINGS."));
+            Assert.Equal(7, Ixtano.PluginContext.IxtanoPluginConfig.WaitingForPaymentInMinutes);
+            Assert.Equal(7, new IxtanoPluginConfigLoader().Load().WaitingForPaymentInMinutes);
+
+            new ClickConfigLoader().Save(saved);
+            new IxtanoPluginConfigLoader().Save(IxtanoPluginConfig.Default);
+            Ixtano.PluginContext.AppCache.Remove("ClickConfig");
+            Ixtano.PluginContext.AppCache.Remove("IxtanoPluginConfig");
         }
 
         [Fact]
