@@ -16,6 +16,7 @@ namespace Servers
         public string MerchantTransId { get; internal set; }
         public decimal Amount { get; internal set; }
         public int Status { get; internal set; } // payment_status: 2 confirmed, -1 reversed
+        public DateTime Created { get; set; } = DateTime.Today; // the day status_by_mti looks the payment up by
     }
 
     public class FiscalSubmission
@@ -98,7 +99,7 @@ namespace Servers
                 {
                     answer = service != _settings.ServiceId.ToString() ? Error(-5, "Unknown service_id")
                         : route == "POST invoice/create 2" ? CreateInvoice(body)
-                        : route == "GET payment/status_by_mti 5" ? StatusByMti(Uri.UnescapeDataString(parts[3]))
+                        : route == "GET payment/status_by_mti 5" ? StatusByMti(Uri.UnescapeDataString(parts[3]), parts[4])
                         : route == "GET payment/status 4" ? Status(Find(parts[3]))
                         : route == "DELETE payment/reversal 4" ? Reverse(Find(parts[3]))
                         : route == "POST payment/ofd_data 3" && parts[2] == "submit_items" ? SubmitItems(body)
@@ -132,9 +133,9 @@ namespace Servers
             return new { error_code = 0, error_note = "Success", invoice_id = ++_lastId };
         }
 
-        private object StatusByMti(string transId)
+        private object StatusByMti(string transId, string day)
         {
-            var payment = _payments.LastOrDefault(p => p.MerchantTransId == transId);
+            var payment = _payments.LastOrDefault(p => p.MerchantTransId == transId && p.Created.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) == day);
             return payment == null ? Error(-5, "Payment not found")
                 : new { error_code = 0, error_note = "Success", payment_id = payment.PaymentId, merchant_trans_id = transId };
         }

@@ -39,8 +39,10 @@ namespace Clients.Click.Clients
 
         public GetPaymentStatusResponse GetPaymentStatus(string merchantTransId)
         {
-            var date = DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            var byMti = Call(HttpMethod.Get, $"/payment/status_by_mti/{_config.ServiceId}/{Uri.EscapeDataString(merchantTransId)}/{date}", null);
+            // status_by_mti looks a payment up by the day it was created: today, or yesterday for one made just before midnight
+            var byMti = new[] { DateTime.Now, DateTime.Now.AddDays(-1) }
+                .Select(date => Call(HttpMethod.Get, $"/payment/status_by_mti/{_config.ServiceId}/{Uri.EscapeDataString(merchantTransId)}/{date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}", null))
+                .FirstOrDefault(answer => answer != null);
             var paymentId = byMti?.Value<string>("payment_id");
             if (string.IsNullOrEmpty(paymentId))
             {
