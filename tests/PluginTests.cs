@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Clients.PayMe.Enums;
 using Newtonsoft.Json.Linq;
+using Plugin.Ixtano.App.Extensions.Click;
 using Plugin.Ixtano.App.Extensions.Order;
 using Plugin.Ixtano.App.Extensions.PayMe;
 using Plugin.Ixtano.App.Helpers.Config;
@@ -12,9 +13,11 @@ using Plugin.Ixtano.App.Wpf.Base;
 using Plugin.Ixtano.App.Wpf.Enums;
 using Plugin.Ixtano.App.Wpf.Models.Configs;
 using Plugin.Ixtano.App.Wpf.ViewModels.Configs;
+using Resto.Front.Api;
 using Resto.Front.Api.Data.Kitchen;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
+using Resto.Front.Api.Extensions;
 using Resto.Front.Host;
 using Xunit;
 using static Plugin.Tests.PluginFixture;
@@ -120,6 +123,8 @@ namespace Plugin.Tests
             var noPhone = (DeliveryOrder)Order("-", 1);
             Host.AddPayment(noPhone, Type("PayMe КЦ"));
             Assert.Equal("Отсутствует номер телефона, не возможно создать платеж.", WaitFor(() => noPhone.HasProblem ? noPhone.ProblemComment : null));
+            Host.RemovePayment(noPhone, Type("PayMe КЦ"));
+            Assert.False(_fixture.Logged("NullReferenceException"));
 
             var compote = (DeliveryOrder)Order("998901112233", 6);
             Host.AddPayment(compote, Type("Click КЦ"));
@@ -166,6 +171,108 @@ namespace Plugin.Tests
 
             new PayMePaymentProcessor().ReturnPayment(order.ResultSum, order.Id, payMe.Id, Guid.NewGuid(), null, null, null, Host, null);
             Assert.Equal((int)ReceiptState.Cancel, _fixture.Servers.PayMe.Receipts.Single(receipt => receipt.Id == receiptId).State);
+            order.TrySetExternalData(payMe.Id.ToString(), new PayMePaymentCustomData { ReceiptId = "unknown-receipt" }, Host);
+            Assert.Throws<PaymentActionFailedException>(() => new PayMePaymentProcessor().ReturnPayment(order.ResultSum, order.Id, payMe.Id, Guid.NewGuid(), null, null, null, Host, null));
+        }
+
+        [Fact]
+        public void In_hall_payments_ask_the_guest_for_the_payment_sum_not_the_order_total()
+        {
+            var order = Order(null, 1, 2);
+            var context = new PaymentDataContext();
+            var click = new PaymentItem { Type = Type("Click"), Sum = 20000 };
+            context.SetCustomData(new PaymentCustomData<ClickPaymentCustomData> { Data = new ClickPaymentCustomData { Phone = "998907770011" } });
+            Assert.ThrowsAny<Exception>(() => new ClickPaymentProcessor().Pay(click.Sum, order, click, Guid.NewGuid(), null, null, Host, null, Host, context));
+            Assert.Contains("&amount=20000&", SmsLink(click.Id));
+
+            var payMe = new PaymentItem { Type = Type("PayMe"), Sum = 30000 };
+            context.SetCustomData(new PaymentCustomData<PayMePaymentCustomData> { Data = new PayMePaymentCustomData { Phone = "998907770011" } });
+            Assert.ThrowsAny<Exception>(() => new PayMePaymentProcessor().Pay(payMe.Sum, order, payMe, Guid.NewGuid(), null, null, Host, null, Host, context));
+            Assert.Equal(3000000, _fixture.Servers.PayMe.Receipts.Single(receipt => (string)receipt.Account["order_id"] == order.Id.ToString()).Amount);
+        }
+
+        [Fact]
+        public void Payment_checks_find_a_payment_of_yesterday_and_report_paid_only_once_it_is_recorded_on_the_delivery_order()
+        {
+            var order = Order("998935556677", 3);
+            var payMeType = Type("PayMe КЦ");
+            var payMe = new PaymentItem { Type = payMeType, Sum = order.ResultSum };
+            var receiptId = Ixtano.PluginContext.ReceiptClient.CreateReceipt(order.Id.ToString(), order.ResultSum, order.ToDetail(ReceiptType.Prepayment)).Data.Result.Receipt.Id;
+            _fixture.Servers.PayMe.Pay(receiptId);
+            var clickType = Type("Click КЦ");
+            var click = new PaymentItem { Type = clickType, Sum = order.ResultSum };
+            _fixture.Servers.Click.Pay(click.Id.ToString(), order.ResultSum).Created = DateTime.Today.AddDays(-1);
+
+            Host.Users[1].Pin = "0000";
+            try
+            {
+                Assert.False(payMe.CheckPayMePay(order, receiptId));
+                Assert.False(click.CheckClickPay(null, order, Host));
+            }
+            finally
+            {
+                Host.Users[1].Pin = "PIN_PLACEHOLDER";
+            }
+
+            Assert.True(payMe.CheckPayMePay(order, receiptId));
+            Assert.Equal(receiptId, (string)PaidData(order, payMeType)["ReceiptId"]);
+            Assert.True(click.CheckClickPay(null, order, Host));
+            Assert.NotNull((string)PaidData(order, clickType)["PaymentId"]);
+        }
+
+        [Fact]
+        public void Cooking_starts_on_a_later_change_when_it_failed_once_and_the_kitchen_screen_takes_every_separate_modifier_of_a_compound_item()
+        {
+            var order = Order("998901234567", 1);
+            var type = Type("Click КЦ");
+            order.Payments = new[] { new PaymentItem { Type = type, Sum = order.ResultSum } };
+            void RecordPayment()
+            {
+                var session = Host.CreateEditSession();
+                session.AddOrderExternalData(type.Id.ToString(), "{\"Data\":{\"PaymentId\":\"1\"}}", true, order);
+                Host.SubmitChanges(new Credentials(Host.Users[0]), session);
+            }
+
+            int seen;
+            lock (Host.Journal)
+            {
+                seen = Host.Journal.Count;
+            }
+
+            Host.Users[1].Pin = "0000";
+            try
+            {
+                RecordPayment();
+                WaitFor(() =>
+                {
+                    lock (Host.Journal)
+                    {
+                        return Host.Journal.Skip(seen).Any(line => line.StartsWith("[ЛОГ ERROR] Неверный PIN-код."));
+                    }
+                });
+            }
+            finally
+            {
+                Host.Users[1].Pin = "PIN_PLACEHOLDER";
+            }
+
+            RecordPayment();
+            AssertCooked(order);
+
+            var hall = Order(null, 3);
+            KitchenItem[] Modifiers() => new[] { new KitchenItem { IsSeparate = true } };
+            var compounds = new[]
+            {
+                new KitchenCompoundItem { CommonModifiers = Modifiers(), PrimaryComponent = new KitchenComponent { Modifiers = Modifiers() }, SecondaryComponent = new KitchenComponent { Modifiers = Modifiers() } },
+                new KitchenCompoundItem { PrimaryComponent = new KitchenComponent { Modifiers = Modifiers() } }
+            };
+            Host.KitchenOrders.Add(new KitchenOrder { BaseOrderId = hall.Id, Items = compounds });
+
+            hall.DoKitchenScreenCooking(Host);
+            var modifiers = compounds.SelectMany(item => (item.CommonModifiers ?? new IKitchenOrderModifierItem[0]).Concat(item.PrimaryComponent.Modifiers)
+                .Concat(item.SecondaryComponent?.Modifiers ?? new IKitchenOrderModifierItem[0])).ToList();
+            Assert.Equal(4, modifiers.Count);
+            Assert.All(modifiers, item => Assert.Equal(KitchenOrderItemProcessingStatus.Processing1, item.ProcessingStatus));
         }
 
         [Fact]
@@ -222,6 +329,15 @@ namespace Plugin.Tests
             Assert.Equal(AccessStatus.None, model.Access);
             model.CheckAccess();
             WaitFor(() => model.Access == AccessStatus.Fail);
+        }
+
+        private sealed class PaymentDataContext : IPaymentDataContext
+        {
+            private string _data;
+
+            public string GetCustomData() => _data;
+
+            public void SetCustomData(string data) => _data = data;
         }
     }
 }

@@ -50,15 +50,22 @@ namespace Plugin.Tests
         }
 
         [Fact]
-        public void WaitPay_CancelCallsOnCancelAndStopsWaiting()
+        public void WaitPay_CancelDuringACheckCallsOnCancelAloneAndStopsWaiting()
         {
             var canceled = new ManualResetEventSlim();
+            var checking = new ManualResetEventSlim();
             var paidCalled = false;
-            var model = new WaitPayModel("CLICK", "Ожидание оплаты гостя", () => paidCalled = true, canceled.Set, () => false);
+            var model = new WaitPayModel("CLICK", "Ожидание оплаты гостя", () => paidCalled = true, canceled.Set, () =>
+            {
+                checking.Set();
+                return canceled.Wait(TimeSpan.FromSeconds(10));
+            });
 
+            Assert.True(checking.Wait(TimeSpan.FromSeconds(10)));
             model.Cancel();
 
             Assert.True(canceled.Wait(TimeSpan.FromSeconds(10)));
+            Thread.Sleep(TimeSpan.FromSeconds(2));
             Assert.Equal(WaitPayModel.WaitPayResultType.Canceled, model.PayResult);
             Assert.False(paidCalled);
         }

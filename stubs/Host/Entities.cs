@@ -119,13 +119,29 @@ namespace Resto.Front.Host
         public IReadOnlyList<IKitchenOrderCookingItem> Items { get; set; } = new List<IKitchenOrderCookingItem>();
     }
 
-    public sealed class KitchenItem : IKitchenOrderProductItem, IKitchenOrderModifierItem
+    public abstract class KitchenCookingItem : IKitchenOrderCookingItem
+    {
+        public bool Deleted { get; set; }
+        public KitchenOrderItemProcessingStatus ProcessingStatus { get; set; }
+    }
+
+    public sealed class KitchenItem : KitchenCookingItem, IKitchenOrderProductItem, IKitchenOrderModifierItem
     {
         public string Name { get; set; }
         public bool IsSeparate { get; set; }
-        public bool Deleted { get; set; }
-        public KitchenOrderItemProcessingStatus ProcessingStatus { get; set; }
         public IReadOnlyList<IKitchenOrderModifierItem> Modifiers { get; set; } = new List<IKitchenOrderModifierItem>();
+    }
+
+    public sealed class KitchenCompoundItem : KitchenCookingItem, IKitchenOrderCompoundItem
+    {
+        public IReadOnlyList<IKitchenOrderModifierItem> CommonModifiers { get; set; }
+        public IKitchenOrderCompoundItemComponent PrimaryComponent { get; set; }
+        public IKitchenOrderCompoundItemComponent SecondaryComponent { get; set; }
+    }
+
+    public sealed class KitchenComponent : IKitchenOrderCompoundItemComponent
+    {
+        public IReadOnlyList<IKitchenOrderModifierItem> Modifiers { get; set; }
     }
 
     public sealed class User : IUser

@@ -293,7 +293,7 @@ namespace Resto.Front.Host
         {
             lock (_lock)
             {
-                items.Cast<KitchenItem>().Concat(modifiers.Cast<KitchenItem>()).ToList().ForEach(item => item.ProcessingStatus = status);
+                items.Cast<KitchenCookingItem>().Concat(modifiers.Cast<KitchenCookingItem>()).ToList().ForEach(item => item.ProcessingStatus = status);
             }
 
             Write($"Кухонный экран: позиции заказа {kitchenOrder.BaseOrderId} переведены в статус {status}.");

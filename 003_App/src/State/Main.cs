@@ -52,6 +52,11 @@ namespace Plugin.State
 					}
 					catch (Exception e)
 					{
+						lock (CookingOrders)
+						{
+							CookingOrders.Remove(order.Id);
+						}
+
 						Log.Error(e, e.Message);
 					}
 				});

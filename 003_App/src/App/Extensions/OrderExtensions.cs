@@ -60,8 +60,8 @@ public static class OrderExtensions
 					{
 						throw new NotSupportedException();
 					}
-					return kitchenOrderItem.CommonModifiers?.SelectMany(commonModifier => kitchenOrderItem.PrimaryComponent?.Modifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>())
-						.SelectMany(modifier => kitchenOrderItem.SecondaryComponent?.Modifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>());
+					return (kitchenOrderItem.CommonModifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>()).Concat(kitchenOrderItem.PrimaryComponent?.Modifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>())
+						.Concat(kitchenOrderItem.SecondaryComponent?.Modifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>());
 				}
 				return kitchenOrderProductItem.Modifiers;
 			}).Where(item => item.IsSeparate).Where(item => !item.Deleted)

@@ -24,6 +24,8 @@ internal class WaitPayModel : BaseModel
 
     private bool _paid;
 
+    private readonly object _sync = new object();
+
     #endregion
 
     #region Props
@@ -92,7 +94,12 @@ internal class WaitPayModel : BaseModel
         {
             try
             {
-                _paid = _checkPay();
+                var paid = _checkPay();
+                lock (_sync)
+                {
+                    _paid = paid && !_canceled;
+                }
+
                 if (_paid)
                 {
                     PayResult = WaitPayResultType.Paid;
@@ -116,12 +123,16 @@ internal class WaitPayModel : BaseModel
 
     public void Cancel()
     {
-        if (_canceled || _paid)
+        lock (_sync)
         {
-            return;
+            if (_canceled || _paid)
+            {
+                return;
+            }
+
+            _canceled = true;
         }
 
-        _canceled = true;
         Task.Run(() =>
         {
             PayResult = WaitPayResultType.Canceled;

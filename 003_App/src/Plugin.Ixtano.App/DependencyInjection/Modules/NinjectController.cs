@@ -19,11 +19,13 @@ namespace Plugin.Ixtano.App.DependencyInjection.Modules
 
 		public void ResetModule()
 		{	
+			Kernel?.Dispose();
 			Kernel = new StandardKernel(new NinjectModule[] { Module });
 		}
 
 		public void SetModule(NinjectModule ninjectModule)
 		{
+			Kernel?.Dispose();
 			Kernel = new StandardKernel(new NinjectModule[] { ninjectModule });
 		}
 
@@ -37,6 +39,7 @@ namespace Plugin.Ixtano.App.DependencyInjection.Modules
 		{
 			if (disposing)
 			{
+				Kernel?.Dispose();
 				Module?.Dispose();
 			}
 		}

@@ -37,7 +37,8 @@ namespace Plugin.Ixtano.App.Extensions.Click
 
                 if (resp.PaymentStatus == PaymentStatus.Confirmed)
                 {
-                    Task.Run(() => 
+                    var saved = false;
+                    var saving = Task.Run(() => 
                     {
                         try
                         {
@@ -53,6 +54,7 @@ namespace Plugin.Ixtano.App.Extensions.Click
                                 paymentItem.Type.Id.ToString(),
                                 externalData,
                                 operationService);
+                            saved = true;
                             var result = PluginContext.MerchantClient.PaymentFiscalization(order.ToFiscalRequest(resp.PaymentId));
 
                             Log.Information("Fiscalization request from 'click' service? return {FiscalResult}", result);
@@ -62,6 +64,13 @@ namespace Plugin.Ixtano.App.Extensions.Click
                             Log.Error(ex, "Не удалось сохранить данные о платеже: {ErrorMessage}", ex.Message);
                         }
                     });
+
+                    // Заказ доставки считается оплаченным, только когда данные платежа записаны в него; в зале окно ожидания не ждёт записи.
+                    if (order is IDeliveryOrder)
+                    {
+                        saving.Wait();
+                        return saved;
+                    }
 
                     return true;
                 }

@@ -36,7 +36,8 @@ namespace Plugin.Ixtano.App.Extensions.PayMe
                 var receiptCheckResult = result.Data.Result;
                 if (receiptCheckResult.State == ReceiptState.Paid)
                 {
-                    Task.Run(() => 
+                    var saved = false;
+                    var saving = Task.Run(() => 
                     {
                         try
                         {
@@ -50,12 +51,20 @@ namespace Plugin.Ixtano.App.Extensions.PayMe
                                 paymentItem.Type.Id.ToString(),
                                 new PayMePaymentCustomData {Phone = phone, ReceiptId = receiptId},
                                 PluginContext.Operations);
+                            saved = true;
                         }
                         catch (Exception ex)
                         {
                             Log.Error(ex, "Не удалось сохранить данные о платеже: {ErrorMessage}", ex.Message);
                         }
                     });
+
+                    // Заказ доставки считается оплаченным, только когда данные платежа записаны в него; в зале окно ожидания не ждёт записи.
+                    if (order is IDeliveryOrder)
+                    {
+                        saving.Wait();
+                        return saved;
+                    }
 
                     return true;
                 }

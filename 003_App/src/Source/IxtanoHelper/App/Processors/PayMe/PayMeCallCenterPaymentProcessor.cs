@@ -71,6 +71,10 @@ namespace Plugin.Ixtano.App.Processors.PayMe
         public override void OnPaymentDeleted(IOrder order, Resto.Front.Api.Data.Payments.IPaymentType paymentType)
         {
             var customData = PluginContext.Operations.GetOrderById(order.Id).GetExternalData<Models.PayMePaymentCustomData>(paymentType.Id.ToString());
+            if (customData == null)
+            {
+                return;
+            }
 
             PluginContext.ReceiptClient.CancelReceipt(customData.ReceiptId);
         }

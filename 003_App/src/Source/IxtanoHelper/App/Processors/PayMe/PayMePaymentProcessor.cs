@@ -95,7 +95,7 @@ namespace Plugin.Ixtano.App.Processors.PayMe
                 var response = PluginContext.ReceiptClient
                     .CancelReceipt(customData.ReceiptId)?.Data?.Result?.Receipt;
 
-                if (response is not null && response.State != ReceiptState.Cancel)
+                if (response is null || response.State != ReceiptState.Cancel)
                 {
                     throw new PaymentActionFailedException("Не удалось выполнить возврат средств, повторите запрос позже.");
                 }
@@ -117,12 +117,12 @@ namespace Plugin.Ixtano.App.Processors.PayMe
 
         public void Pay(decimal sum, IOrder order, IPaymentItem paymentItem, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IOperationService operationService, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
         {
-            var customData = CreatePaymentLinkAndSendPush(order, context);
+            var customData = CreatePaymentLinkAndSendPush(order, paymentItem, context);
 
             RunPaymentWaiter(customData, order, paymentItem);
         }
 
-        private PayMePaymentCustomData CreatePaymentLinkAndSendPush(IOrder order, IPaymentDataContext context)
+        private PayMePaymentCustomData CreatePaymentLinkAndSendPush(IOrder order, IPaymentItem paymentItem, IPaymentDataContext context)
         {
             var customData = context.GetCustomData<PaymentCustomData<PayMePaymentCustomData>>();
 
@@ -131,7 +131,7 @@ namespace Plugin.Ixtano.App.Processors.PayMe
                 var sendSms = !string.IsNullOrWhiteSpace(customData?.Data?.Phone);
 
                 var receipt =  PluginContext.ReceiptClient
-                    .CreateReceipt(order.Id.ToString(), order.ResultSum, order.ToDetail(ReceiptType.Prepayment))?.Data?.Result?.Receipt;
+                    .CreateReceipt(order.Id.ToString(), paymentItem.Sum, order.ToDetail(ReceiptType.Prepayment))?.Data?.Result?.Receipt;
 
                 if (receipt != null && receipt.State == ReceiptState.Wait)
                 {

@@ -125,7 +125,7 @@ namespace Plugin.Ixtano.App.Processors.Click
                 var customData = context.GetCustomData<PaymentCustomData<ClickPaymentCustomData>>();
                 if (!string.IsNullOrWhiteSpace(customData?.Data?.Phone))
                 {
-                    var invoiceResult = PluginContext.MerchantClient.CreateInvoice(customData.Data.Phone, order.ResultSum, paymentItem.Id.ToString());
+                    var invoiceResult = PluginContext.MerchantClient.CreateInvoice(customData.Data.Phone, paymentItem.Sum, paymentItem.Id.ToString());
                     if (!invoiceResult)
                     {
                         throw new PaymentActionFailedException("Не удалось провести операцию.\nПовторите позже или выберите другой тип оплаты.");
