@@ -7,4 +7,4 @@ dotnet build iiko-ixtano.slnx -nologo -v q
 out=bin/Debug/net48
 coproc servers { exec mono "stubs/Servers/$out/Servers.exe" 1>&2; }
 sleep 2
-mono "stubs/Host/$out/Host.exe" "002_Plugin/src/Plugin/$out/Plugin.dll"
+mono "stubs/Host/$out/Host.exe" "src/Plugin/$out/Plugin.dll"
