@@ -48,7 +48,7 @@ public static class ObjectExtensions
 		}
 	}
 
-	public static int TryToUInt32Parse(this object src)
+	public static int TryToInt32Parse(this object src)
 	{
 		try
 		{

@@ -11,8 +11,7 @@ public static class OperationServiceExtensions
 	{
 		try
 		{
-			var value = timeout;
-			timeout = (value.HasValue ? new TimeSpan?(value.GetValueOrDefault()) : TimeSpan.FromSeconds(8.0));
+			timeout ??= TimeSpan.FromSeconds(8.0);
 			if (operationService is null)
 			{
 				return;
@@ -34,8 +33,7 @@ public static class OperationServiceExtensions
 	{
 		try
 		{
-			var value = timeout;
-			timeout = (value.HasValue ? new TimeSpan?(value.GetValueOrDefault()) : TimeSpan.FromSeconds(2.0));
+			timeout ??= TimeSpan.FromSeconds(2.0);
 			if (operationService is null)
 			{
 				return;
@@ -57,8 +55,7 @@ public static class OperationServiceExtensions
 	{
 		try
 		{
-			var value = timeout;
-			timeout = (value.HasValue ? new TimeSpan?(value.GetValueOrDefault()) : TimeSpan.FromSeconds(4.0));
+			timeout ??= TimeSpan.FromSeconds(4.0);
 			if (operationService is null)
 			{
 				return;

@@ -1,5 +1,7 @@
 using Plugin.Ixtano.App.Extensions.Click;
 using Plugin.Ixtano.App.Extensions.PayMe;
+using Plugin.Ixtano.App.Processors.Click;
+using Plugin.Ixtano.App.Processors.PayMe;
 using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.OperationContexts;
@@ -17,13 +19,13 @@ public sealed class ScreenChangeHandler : IDisposable
 
 	internal ScreenChangeHandler()
 	{
-		var compositeDisposable = new CompositeDisposable();
-		compositeDisposable.Add(PluginContext.Notifications.NavigatingToPaymentScreen
-			.Subscribe(OnNavigatingToPaymentScreen));
-		this._subscription = compositeDisposable;
+		_subscription = new CompositeDisposable
+		{
+			PluginContext.Notifications.NavigatingToPaymentScreen.Subscribe(OnNavigatingToPaymentScreen)
+		};
 	}
 
-	private void OnNavigatingToPaymentScreen((Resto.Front.Api.Data.Orders.IOrder Item1, IPointOfSale Item2, Resto.Front.Api.IOperationService Item3, IViewManager Item4, INavigatingToPaymentScreenOperationContext Item5) arg)
+	private void OnNavigatingToPaymentScreen((Resto.Front.Api.Data.Orders.IOrder order, IPointOfSale pos, Resto.Front.Api.IOperationService os, IViewManager vm, INavigatingToPaymentScreenOperationContext context) arg)
 	{
 		try
 		{
@@ -40,20 +42,20 @@ public sealed class ScreenChangeHandler : IDisposable
 		}
 	}
 
-	private void CheckUnpayClick((Resto.Front.Api.Data.Orders.IOrder Item1, IPointOfSale Item2, Resto.Front.Api.IOperationService Item3, IViewManager Item4, INavigatingToPaymentScreenOperationContext Item5) arg)
+	private void CheckUnpayClick((Resto.Front.Api.Data.Orders.IOrder order, IPointOfSale pos, Resto.Front.Api.IOperationService os, IViewManager vm, INavigatingToPaymentScreenOperationContext context) arg)
 	{
-		if (arg.Item1.Payments.Where(item => item.Type.Id == arg.Item3.GetClickCallCenterPaymentType().Id).ToList().Any(item => !item.PaymentClickCompleted(arg.Item1)))
+		if (arg.order.Payments.Where(item => item.Type.Id == arg.os.GetClickCallCenterPaymentType().Id).ToList().Any(item => !item.PaymentClickCompleted(arg.order)))
 		{
-			arg.Item4.ShowErrorPopup(string.Format("В заказе присутствуют не оплаченный платеж '{0}'.", "Click КЦ"));
+			arg.vm.ShowErrorPopup(string.Format("В заказе присутствуют не оплаченный платеж '{0}'.", ClickCallCenterPaymentProcessor.PaymentName));
 			throw new OperationCanceledException();
 		}
 	}
 
-	private void CheckUnpayPayMe((Resto.Front.Api.Data.Orders.IOrder Item1, IPointOfSale Item2, Resto.Front.Api.IOperationService Item3, IViewManager Item4, INavigatingToPaymentScreenOperationContext Item5) arg)
+	private void CheckUnpayPayMe((Resto.Front.Api.Data.Orders.IOrder order, IPointOfSale pos, Resto.Front.Api.IOperationService os, IViewManager vm, INavigatingToPaymentScreenOperationContext context) arg)
 	{
-		if (arg.Item1.Payments.Where(item => item.Type.Id == arg.Item3.GetPayMeCallCenterPaymentType().Id).ToList().Any(item => !item.PaymentPayMeCompleted(arg.Item1)))
+		if (arg.order.Payments.Where(item => item.Type.Id == arg.os.GetPayMeCallCenterPaymentType().Id).ToList().Any(item => !item.PaymentPayMeCompleted(arg.order)))
 		{
-			arg.Item4.ShowErrorPopup(string.Format("В заказе присутствуют не оплаченный платеж '{0}'.", "PayMe КЦ"));
+			arg.vm.ShowErrorPopup(string.Format("В заказе присутствуют не оплаченный платеж '{0}'.", PayMeCallCenterPaymentProcessor.PaymentName));
 			throw new OperationCanceledException();
 		}
 	}

@@ -1,3 +1,4 @@
+using Plugin.Ixtano.App.Processors.Click;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Payments;
 using Serilog;
@@ -12,9 +13,8 @@ namespace Plugin.Ixtano.App.Extensions.Click
         {
             try
             {
-                var paymentType = operationService.GetPaymentTypes()
-                    .First(item => operationService.GetPaymentSystemKey(item) == "clickpay");
-                return paymentType;
+                return operationService.GetPaymentTypes()
+                    .First(item => operationService.GetPaymentSystemKey(item) == ClickPaymentProcessor.PaymentKey);
             }
             catch (Exception ex)
             {
@@ -27,12 +27,11 @@ namespace Plugin.Ixtano.App.Extensions.Click
         {
             try
             {
-                var paymentType = operationService.GetPaymentTypes()
+                return operationService.GetPaymentTypes()
                     .First(item => string.Equals(
                         item.Name, 
-                        "Click КЦ", 
+                        ClickCallCenterPaymentProcessor.PaymentName, 
                         StringComparison.OrdinalIgnoreCase));
-                return paymentType;
             }
             catch (Exception ex)
             {

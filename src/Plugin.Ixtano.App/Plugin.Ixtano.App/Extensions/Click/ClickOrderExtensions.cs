@@ -71,13 +71,13 @@ namespace Plugin.Ixtano.App.Extensions.Click
 				{
 					throw new FiscalizationException($"Не удалось найти код упаковки по товару {iikoProduct.Name}.");
 				}
-				var taxPercentInt = !(taxPercent is null) ? taxPercent.GetValueOrDefault().TryToUInt32Parse() : 0;
-				var disount = ((price - resultSum / amount) * 100).TryToUlongParse();
+				var taxPercentInt = taxPercent.HasValue ? taxPercent.Value.TryToInt32Parse() : 0;
+				var discount = ((price - resultSum / amount) * 100).TryToUlongParse();
 				price *= 100;
 
 				return new FiscalItem
 				{   
-					Discount = disount,
+					Discount = discount,
 					Name = product.Name,
 					Spic = product.Ikpu,
 					Units = product.Units.TryToUlongParse(),

@@ -25,10 +25,9 @@ namespace Plugin.Ixtano.App.Extensions.Click
 
         public static bool CheckClickPay(this IPaymentItem paymentItem, ClickPaymentCustomData customData, IOrder order, IOperationService operationService)
         {
-            Clients.Click.Models.GetPaymentStatusResponse resp;
             try
             {
-                resp = PluginContext.MerchantClient.GetPaymentStatus(paymentItem.Id.ToString());
+                var resp = PluginContext.MerchantClient.GetPaymentStatus(paymentItem.Id.ToString());
 
                 if (resp == null)
                 {

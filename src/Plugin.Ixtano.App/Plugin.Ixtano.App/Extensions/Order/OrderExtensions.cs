@@ -19,9 +19,9 @@ public static class OrderExtensions
 
 	public static Resto.Front.Api.Data.Orders.IOrder SetDeliveryProblem(this Resto.Front.Api.Data.Orders.IOrder order, IOperationService operationService, string comment)
 	{
-		Policy.HandleResult<bool>(item => !item).WaitAndRetry(120, item => TimeSpan.FromSeconds(2.0), (restResponse, timeSpan, retryNumber, context) =>
+		Policy.HandleResult<bool>(succeeded => !succeeded).WaitAndRetry(120, retryAttempt => TimeSpan.FromSeconds(2.0), (outcome, timeSpan, retryNumber, context) =>
 		{
-		}).Execute(delegate
+		}).Execute(() =>
 		{
 			try
 			{
@@ -52,26 +52,26 @@ public static class OrderExtensions
 		var kitchenOrder = operationService.GetKitchenOrders().FirstOrDefault(item => item.BaseOrderId.Equals(order.Id));
 		if (kitchenOrder != null)
 		{
-			var list = kitchenOrder.Items.SelectMany(delegate(Resto.Front.Api.Data.Kitchen.IKitchenOrderCookingItem item)
+			var modifiers = kitchenOrder.Items.SelectMany(item =>
 			{
 				if (!(item is Resto.Front.Api.Data.Kitchen.IKitchenOrderProductItem kitchenOrderProductItem))
 				{
-					if (!(item is Resto.Front.Api.Data.Kitchen.IKitchenOrderCompoundItem kitchenOrderItem))
+					if (!(item is Resto.Front.Api.Data.Kitchen.IKitchenOrderCompoundItem kitchenOrderCompoundItem))
 					{
 						throw new NotSupportedException();
 					}
-					return (kitchenOrderItem.CommonModifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>()).Concat(kitchenOrderItem.PrimaryComponent?.Modifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>())
-						.Concat(kitchenOrderItem.SecondaryComponent?.Modifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>());
+					return (kitchenOrderCompoundItem.CommonModifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>()).Concat(kitchenOrderCompoundItem.PrimaryComponent?.Modifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>())
+						.Concat(kitchenOrderCompoundItem.SecondaryComponent?.Modifiers ?? new List<Resto.Front.Api.Data.Kitchen.IKitchenOrderModifierItem>());
 				}
 				return kitchenOrderProductItem.Modifiers;
 			}).Where(item => item.IsSeparate).Where(item => !item.Deleted)
 				.Where(item => item.ProcessingStatus <= Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus.Idle)
 				.ToList();
-			var list2 = kitchenOrder.Items.Where(item => !item.Deleted).Where(item => item.ProcessingStatus <= Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus.Idle).ToList();
-			if (list2.Any())
+			var items = kitchenOrder.Items.Where(item => !item.Deleted).Where(item => item.ProcessingStatus <= Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus.Idle).ToList();
+			if (items.Any())
 			{
 				Thread.Sleep(TimeSpan.FromSeconds(2.0));
-				operationService.ChangeKitchenOrderItemsProcessingStatus(kitchenOrder, list2, list, Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus.Processing1);
+				operationService.ChangeKitchenOrderItemsProcessingStatus(kitchenOrder, items, modifiers, Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus.Processing1);
 				Log.Information("Заказ {OrderNum}:{OrderId} отправлен на кухонный экран.", order.Number, order.Id);
 			}
 		}
@@ -92,29 +92,29 @@ public static class OrderExtensions
 			throw new ArgumentNullException(nameof(order));
 		}
 		var credentials = PluginContext.Credentials;
-		var list = order.GetUnprintedItems();
-		if (list.Any())
+		var unprintedItems = order.GetUnprintedItems();
+		if (unprintedItems.Any())
 		{
 			try
 			{
-				operationService.PrintOrderItems(credentials, order, list);
+				operationService.PrintOrderItems(credentials, order, unprintedItems);
 			}
 			catch (Resto.Front.Api.Exceptions.EntityNotFoundException)
 			{
-				list = order.GetUnprintedItems();
-				operationService.PrintOrderItems(credentials, order, list);
+				unprintedItems = order.GetUnprintedItems();
+				operationService.PrintOrderItems(credentials, order, unprintedItems);
 			}
 		}
 		order = order.GetCurrentVersion();
-		var list2 = (from item in order.Items.OfType<IOrderCookingItem>()
+		var itemsToCook = (from item in order.Items.OfType<IOrderCookingItem>()
 			where item.PrintTime.HasValue
 			select item).Where(item => !item.CookingStartTime.HasValue).Where(item => item.Status <= OrderItemStatus.PrintedNotCooking)
 			.Where(item => !item.Deleted)
 			.ToList();
-		if (list2.Any())
+		if (itemsToCook.Any())
 		{
 			order = order.GetCurrentVersion();
-			operationService.StartProductsCooking(credentials, order, list2);
+			operationService.StartProductsCooking(credentials, order, itemsToCook);
 			Log.Information("Заказ {OrderNum}:{OrderId} переведен в готовку.", order.Number, order.Id);
 		}
 	}

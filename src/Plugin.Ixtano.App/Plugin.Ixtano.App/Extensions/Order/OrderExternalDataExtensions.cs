@@ -23,7 +23,7 @@ namespace Plugin.Ixtano.App.Extensions.Order
             {
                 Policy
                     .Handle<EntityAlreadyInUseException>()
-                    .WaitAndRetry(20, item => TimeSpan.FromSeconds(5),
+                    .WaitAndRetry(20, retryAttempt => TimeSpan.FromSeconds(5),
                     (ex, timeSpan, retryNumber, context) =>
                     {
                         Log.Information("Set external data failed. ErrorType={ErrorType}. ErrorMessage={ErrorMessage}. Waiting {TimeSpan} before retrying. Attempt number {RetryNumber}.",
@@ -40,7 +40,7 @@ namespace Plugin.Ixtano.App.Extensions.Order
                 {
                     Policy
                         .Handle<EntityAlreadyInUseException>()
-                        .WaitAndRetry(20, item => TimeSpan.FromSeconds(5),
+                        .WaitAndRetry(20, retryAttempt => TimeSpan.FromSeconds(5),
                         (ex, timeSpan, retryNumber, context) =>
                         {
                             Log.Information("Set external data failed. ErrorType={ErrorType}. ErrorMessage={ErrorMessage}. Waiting {TimeSpan} before retrying. Attempt number {RetryNumber}.",
@@ -55,9 +55,9 @@ namespace Plugin.Ixtano.App.Extensions.Order
                 {
                     try
                     {
-                        PluginContext.Operations.TryEditCurrentOrder((_) =>
+                        PluginContext.Operations.TryEditCurrentOrder(current =>
                         {
-                            externalData = order.SetExternalData(key, data, _.Item2);
+                            externalData = order.SetExternalData(key, data, current.os);
                         });
                     }
                     catch (NotSupportedException ex)
@@ -76,9 +76,9 @@ namespace Plugin.Ixtano.App.Extensions.Order
             {
                 try
                 {
-                    PluginContext.Operations.TryEditCurrentOrder((_) =>
+                    PluginContext.Operations.TryEditCurrentOrder(current =>
                     {
-                        externalData = order.SetExternalData(key, data, _.Item2);
+                        externalData = order.SetExternalData(key, data, current.os);
                     });
                 }
                 catch (NotSupportedException ex)

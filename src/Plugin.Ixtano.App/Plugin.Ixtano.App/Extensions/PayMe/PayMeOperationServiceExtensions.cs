@@ -1,3 +1,4 @@
+using Plugin.Ixtano.App.Processors.PayMe;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Payments;
 using Serilog;
@@ -12,9 +13,8 @@ namespace Plugin.Ixtano.App.Extensions.PayMe
         {
             try
             {
-                var paymentType = operationService.GetPaymentTypes()
-                    .First(item => operationService.GetPaymentSystemKey(item) == "paymepay");
-                return paymentType;
+                return operationService.GetPaymentTypes()
+                    .First(item => operationService.GetPaymentSystemKey(item) == PayMePaymentProcessor.PaymentKey);
             }
             catch (Exception ex)
             {
@@ -27,12 +27,11 @@ namespace Plugin.Ixtano.App.Extensions.PayMe
         {
             try
             {
-                var paymentType = operationService.GetPaymentTypes()
+                return operationService.GetPaymentTypes()
                     .First(item => string.Equals(
                         item.Name, 
-                        "PayMe КЦ", 
+                        PayMeCallCenterPaymentProcessor.PaymentName, 
                         StringComparison.OrdinalIgnoreCase));
-                return paymentType;
             }
             catch (Exception ex)
             {

@@ -20,12 +20,11 @@ namespace Plugin.Ixtano.App.Extensions.PayMe
                     .Where(item => !item.Deleted)
                     .SelectMany(RootItemToReceiptItem)
                     .Where(item => item != null));
-            var receiptDetail = new ReceiptDetail()
+            return new ReceiptDetail()
             {
                 ReceiptType = receiptType,
                 Items = receiptItems.ToList()
             };
-            return receiptDetail;
         }
 
         private static ReceiptItem ProductToReceiptItem(Guid productId, decimal price, decimal resultSum, decimal? taxPercent, decimal amount)
@@ -51,20 +50,19 @@ namespace Plugin.Ixtano.App.Extensions.PayMe
                 {
                     throw new FiscalizationException($"Не удалось найти код упаковки по товару {fullProduct.Name}.");
                 }
-                var itemVatPercent = taxPercent.HasValue ? taxPercent.GetValueOrDefault().TryToUInt32Parse() : 0;
-                var discount = ((price - resultSum / amount) * 100).TryToUInt32Parse();
+                var itemVatPercent = taxPercent.HasValue ? taxPercent.Value.TryToInt32Parse() : 0;
+                var discount = ((price - resultSum / amount) * 100).TryToInt32Parse();
                 price *= 100;
-                var receiptItem = new ReceiptItem()
+                return new ReceiptItem()
                 {
                     Discount = discount,
                     Code = product.Ikpu,
-                    Count = amount.TryToUInt32Parse(),
+                    Count = amount.TryToInt32Parse(),
                     Title = product.Name,
                     PackageCode = product.PackageCode,
-                    Price = price.TryToUInt32Parse(),
+                    Price = price.TryToInt32Parse(),
                     VatPercent = itemVatPercent
                 };
-                return receiptItem;
             }
             catch (FiscalizationException) { throw; }
             catch (Exception ex)
@@ -81,13 +79,12 @@ namespace Plugin.Ixtano.App.Extensions.PayMe
                 return null;
             }
             var product = item.Product;
-            var receiptItem = ProductToReceiptItem(
+            return ProductToReceiptItem(
                 productId: product.Id, 
                 price: product.Price, 
                 resultSum: item.ResultSum, 
                 taxPercent: product.TaxPercent, 
                 amount: item.Amount);
-            return receiptItem;
         }
 
         private static IEnumerable<ReceiptItem> ProductItemToReceiptItem(IOrderProductItem productItem)

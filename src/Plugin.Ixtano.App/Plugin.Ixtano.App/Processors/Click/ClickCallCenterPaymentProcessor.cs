@@ -56,7 +56,7 @@ namespace Plugin.Ixtano.App.Processors.Click
             }
         }
 
-        public override void OnPaymentAdded(IOrder order, IPaymentItem paymentItem, IViewManager vm)
+        public override void OnPaymentAdded(IOrder order, IPaymentItem paymentItem, IViewManager viewManager)
         {
             if (order is IDeliveryOrder deliveryOrder)
             {
@@ -64,7 +64,7 @@ namespace Plugin.Ixtano.App.Processors.Click
             }
             else
             {
-                vm.ShowErrorPopup($"Тип оплаты {paymentItem.Type.Name} не предназначен для использования в зале.\n"
+                viewManager.ShowErrorPopup($"Тип оплаты {paymentItem.Type.Name} не предназначен для использования в зале.\n"
                                   + "Для корректной работы его необходимо удалить из заказа.");
             }
         }
@@ -128,12 +128,12 @@ namespace Plugin.Ixtano.App.Processors.Click
         {
             var maxQueryDuration = (int)TimeSpan.FromMinutes(PluginContext.IxtanoPluginConfig.WaitingForPaymentInMinutes).TotalSeconds;
             var sleepTimeSpan = TimeSpan.FromSeconds(10);
-            var sleepDurationProvider = (int)(maxQueryDuration / sleepTimeSpan.TotalSeconds);
+            var retryCount = (int)(maxQueryDuration / sleepTimeSpan.TotalSeconds);
 
-            var r = Policy.HandleResult<bool>(item => item == false)
-                .WaitAndRetry(sleepDurationProvider, item => sleepTimeSpan, (restResponse, timeSpan, retryNumber, context) => { });
+            var retryPolicy = Policy.HandleResult<bool>(item => item == false)
+                .WaitAndRetry(retryCount, retryAttempt => sleepTimeSpan, (outcome, timeSpan, retryNumber, context) => { });
 
-            return r.Execute(() => paymentItem.CheckClickPay(null, deliveryOrder, PluginContext.Operations));
+            return retryPolicy.Execute(() => paymentItem.CheckClickPay(null, deliveryOrder, PluginContext.Operations));
         }
     }
 }

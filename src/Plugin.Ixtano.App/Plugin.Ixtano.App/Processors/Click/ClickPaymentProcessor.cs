@@ -41,10 +41,10 @@ namespace Plugin.Ixtano.App.Processors.Click
 
         public static IDisposable Register()
         {
-            IDisposable processor = null;
+            IDisposable registration = null;
             try
             {
-                processor = PluginContext.Operations.RegisterPaymentSystem(new ClickPaymentProcessor(), false);
+                registration = PluginContext.Operations.RegisterPaymentSystem(new ClickPaymentProcessor(), false);
                 Log.Information("{ProcessorName} was registered.", nameof(ClickPaymentProcessor));
             }
             catch (LicenseRestrictionException e)
@@ -56,7 +56,7 @@ namespace Plugin.Ixtano.App.Processors.Click
                 Log.Error(e, e.Message);
             }
 
-            return processor;
+            return registration;
         }
 
         public void CollectData(Guid orderId, Guid paymentTypeId, IUser cashier, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
@@ -181,7 +181,7 @@ namespace Plugin.Ixtano.App.Processors.Click
                 PluginContext.ViewSession.ShowView(
                     () =>
                         {
-                            var payView = WaitPayView.Generator(
+                            return WaitPayView.Generator(
                                 "CLICK",
                                 "Ожидание оплаты гостя",
                                 view =>
@@ -225,8 +225,6 @@ namespace Plugin.Ixtano.App.Processors.Click
                                         PluginContext.ViewSession.Close();
                                     },
                                 () => paymentItem.CheckClickPay(customData, order, PluginContext.Operations));
-
-                            return payView;
                         });
 
                 System.Threading.Tasks.Task.Run(

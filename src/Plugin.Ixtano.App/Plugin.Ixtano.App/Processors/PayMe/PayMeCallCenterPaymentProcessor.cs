@@ -56,7 +56,7 @@ namespace Plugin.Ixtano.App.Processors.PayMe
             }
         }
 
-        public override void OnPaymentAdded(IOrder order, Resto.Front.Api.Data.Payments.IPaymentItem paymentItem, IViewManager vm)
+        public override void OnPaymentAdded(IOrder order, Resto.Front.Api.Data.Payments.IPaymentItem paymentItem, IViewManager viewManager)
         {
             if (order is IDeliveryOrder deliveryOrder)
             {
@@ -64,7 +64,7 @@ namespace Plugin.Ixtano.App.Processors.PayMe
             }
             else
             {
-                vm.ShowErrorPopup($"Тип оплаты {paymentItem.Type.Name} не предназначен для использования в зале.\nДля корректной работы его необходимо удалить из заказа.");
+                viewManager.ShowErrorPopup($"Тип оплаты {paymentItem.Type.Name} не предназначен для использования в зале.\nДля корректной работы его необходимо удалить из заказа.");
             }
         }
 
@@ -145,8 +145,8 @@ namespace Plugin.Ixtano.App.Processors.PayMe
                 .HandleResult<bool>(item => item == false)
                 .WaitAndRetry(
                 (int)(totalWaitingInSeconds / sleepTimeSpan.TotalSeconds),
-                item => sleepTimeSpan,
-                (restResponse, timeSpan, retryNumber, context) => { }
+                retryAttempt => sleepTimeSpan,
+                (outcome, timeSpan, retryNumber, context) => { }
             ).Execute(() => paymentItem.CheckPayMePay(deliveryOrder, receiptId));
         }
     }

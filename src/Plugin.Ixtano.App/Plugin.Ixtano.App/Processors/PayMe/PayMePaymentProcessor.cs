@@ -166,13 +166,11 @@ namespace Plugin.Ixtano.App.Processors.PayMe
                     {
                         var textRow = "Для заказа номер телефона не был указан.";
                         var payLink = PluginContext.PayMeConfig.GetPayLink(receipt.Id);
-                        var xView = new XElement("left", new object[]
-                        {
+                        var xView = new XElement("left",
                             new XElement("split", textRow),
                             new XElement("np"),
                             new XElement("split", "QR code для оплаты:"),
-                            payLink.GetQrCode()
-                        });
+                            payLink.GetQrCode());
 
                         PluginContext.Operations.Print(xView);
                     }
@@ -207,7 +205,7 @@ namespace Plugin.Ixtano.App.Processors.PayMe
             IPaymentItem paymentItem
         )
         {
-            bool IsWaitingOver()
+            bool IsPaid()
             {
                 return paymentItem.CheckPayMePay(order, customData.ReceiptId);
             }
@@ -266,7 +264,7 @@ namespace Plugin.Ixtano.App.Processors.PayMe
 
                             PluginContext.ViewSession.Close();
                         },
-                        IsWaitingOver));
+                        IsPaid));
 
                 Task.Run(() =>
                 {
