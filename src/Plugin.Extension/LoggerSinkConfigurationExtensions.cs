@@ -2,7 +2,6 @@ using System;
 using Plugin.Extension.LogEventSinks;
 using Serilog;
 using Serilog.Configuration;
-using Serilog.Events;
 
 namespace Plugin.Extension
 {
@@ -13,7 +12,7 @@ namespace Plugin.Extension
                 loggerConfiguration,
             IFormatProvider formatProvider = null)
         {
-            return loggerConfiguration.Sink(new IikoSink(formatProvider), LogEventLevel.Verbose, null);
+            return loggerConfiguration.Sink(new IikoSink(formatProvider));
         }
     }
 }

@@ -10,9 +10,9 @@ namespace Plugin.Ixtano.App.DependencyInjection.Modules
 
 		public IKernel Kernel { get; private set; }
 
-		public NinjectController(NinjectModule modul)
+		public NinjectController(NinjectModule module)
 		{
-			Module = modul;
+			Module = module;
 
 			ResetModule();
 		}
