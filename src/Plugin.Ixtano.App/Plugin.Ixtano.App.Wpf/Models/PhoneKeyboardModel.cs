@@ -84,7 +84,7 @@ internal class PhoneKeyboardModel : BaseModel
 
     public bool CanClear()
     {
-        return Phone.Length is > 0;
+        return Phone.Length > 0;
     }
 
     public void Apply()

@@ -17,7 +17,7 @@ internal class ClickConfiguratorModel : BaseModel
 
     private readonly IViewManager _viewManager;
     private readonly ClickConfig? _clickConfig;
-    private readonly IxtanoPluginConfig _IxtanoPluginConfig;
+    private readonly IxtanoPluginConfig _ixtanoPluginConfig;
 
     #endregion
 
@@ -90,12 +90,12 @@ internal class ClickConfiguratorModel : BaseModel
     
     public int WaitingForPaymentInMinutes
     {
-        get => _IxtanoPluginConfig.WaitingForPaymentInMinutes;
+        get => _ixtanoPluginConfig.WaitingForPaymentInMinutes;
         set
         {
-            if (_IxtanoPluginConfig.WaitingForPaymentInMinutes != value)
+            if (_ixtanoPluginConfig.WaitingForPaymentInMinutes != value)
             {
-                _IxtanoPluginConfig.WaitingForPaymentInMinutes = value;
+                _ixtanoPluginConfig.WaitingForPaymentInMinutes = value;
                 OnPropertyChanged(nameof(WaitingForPaymentInMinutes));
             }
         }
@@ -112,7 +112,7 @@ internal class ClickConfiguratorModel : BaseModel
     public ClickConfiguratorModel(IViewManager viewManager)
     {
         _clickConfig = new ClickConfigLoader().Load();
-        _IxtanoPluginConfig = new IxtanoPluginConfigLoader().Load();
+        _ixtanoPluginConfig = new IxtanoPluginConfigLoader().Load();
         _viewManager = viewManager;
     }
 
@@ -133,9 +133,9 @@ internal class ClickConfiguratorModel : BaseModel
             PluginContext.AppCache.Remove("ClickConfig");
             PluginContext.AppCache.Add("ClickConfig", _clickConfig, DateTimeOffset.Now.AddMinutes(1));
             
-            new IxtanoPluginConfigLoader().Save(_IxtanoPluginConfig);
+            new IxtanoPluginConfigLoader().Save(_ixtanoPluginConfig);
             PluginContext.AppCache.Remove("IxtanoPluginConfig");
-            PluginContext.AppCache.Add("IxtanoPluginConfig", _IxtanoPluginConfig, DateTimeOffset.Now.AddMinutes(1));
+            PluginContext.AppCache.Add("IxtanoPluginConfig", _ixtanoPluginConfig, DateTimeOffset.Now.AddMinutes(1));
 
             PluginContext.ViewSession.Close();
         });
@@ -150,7 +150,7 @@ internal class ClickConfiguratorModel : BaseModel
                 return false;
             }
 
-            if (_IxtanoPluginConfig == null)
+            if (_ixtanoPluginConfig == null)
             {
                 return false;
             }

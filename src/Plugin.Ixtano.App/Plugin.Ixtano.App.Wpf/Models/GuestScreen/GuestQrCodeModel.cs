@@ -79,7 +79,7 @@ public class GuestQrCodeModel : BaseModel
 
     #region Implementation
 
-    private DrawingImage SetQrCode(string plainText, string qrColorHex, string backgroundColorHex)
+    private DrawingImage CreateQrCode(string plainText, string qrColorHex, string backgroundColorHex)
     {
         var qrCodeCreator = new QRCoder.Xaml.XamlQRCode(new QRCoder.QRCodeGenerator().CreateQrCode(plainText, QRCoder.QRCodeGenerator.ECCLevel.L));
         return qrCodeCreator.GetGraphic(10, qrColorHex, backgroundColorHex);
@@ -99,7 +99,7 @@ public class GuestQrCodeModel : BaseModel
         Title = title;
         Description = description;
         SetBackGroundColor(Colors.Black);
-        QrCodeSource = SetQrCode(qrValue, "#FFFFFFFF", "#FF000000");
+        QrCodeSource = CreateQrCode(qrValue, "#FFFFFFFF", "#FF000000");
     }
 
     public void SetSuccessState(string title, string description, string qrValue)
@@ -107,7 +107,7 @@ public class GuestQrCodeModel : BaseModel
         Title = title;
         Description = description;
         SetBackGroundColor(Color.FromArgb(255, 0, 176, 118));
-        QrCodeSource = SetQrCode(qrValue, "#FFFFFFFF", "#FF00B076");
+        QrCodeSource = CreateQrCode(qrValue, "#FFFFFFFF", "#FF00B076");
     }
 
     public void SetFailState(string title, string description, string qrValue)
@@ -115,7 +115,7 @@ public class GuestQrCodeModel : BaseModel
         Title = title;
         Description = description;
         SetBackGroundColor(Color.FromArgb(255, 213, 69, 69));
-        QrCodeSource =  SetQrCode(qrValue, "#FFFFFFFF", "#FFD54545");
+        QrCodeSource =  CreateQrCode(qrValue, "#FFFFFFFF", "#FFD54545");
     }
 
     #endregion
