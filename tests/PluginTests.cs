@@ -19,6 +19,7 @@ using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Extensions;
 using Resto.Front.Host;
+using Servers;
 using Xunit;
 using static Plugin.Tests.PluginFixture;
 
@@ -93,7 +94,7 @@ namespace Plugin.Tests
             Assert.True(Host.NavigateToPaymentScreen(order));
 
             Host.RemovePayment(order, type);
-            WaitFor(() => _fixture.Servers.Click.Payments.Single(payment => payment.PaymentId.ToString() == paymentId).Status == -1);
+            WaitFor(() => _fixture.Servers.Click.Payments.Single(payment => payment.PaymentId.ToString() == paymentId).Status == ClickServer.Reversed);
         }
 
         [Fact]
@@ -161,7 +162,7 @@ namespace Plugin.Tests
             order.TrySetExternalData(click.Id.ToString(), new ClickPaymentCustomData { PaymentId = payment.PaymentId.ToString() }, Host);
 
             new ClickPaymentProcessor().ReturnPayment(order.ResultSum, order.Id, click.Id, Guid.NewGuid(), null, null, null, Host, null);
-            Assert.Equal(-1, payment.Status);
+            Assert.Equal(ClickServer.Reversed, payment.Status);
             Assert.Throws<PaymentActionFailedException>(() => new ClickPaymentProcessor().ReturnPayment(order.ResultSum, order.Id, click.Id, Guid.NewGuid(), null, null, null, Host, null));
 
             var payMe = Type("PayMe");

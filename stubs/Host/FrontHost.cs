@@ -62,10 +62,10 @@ namespace Resto.Front.Host
         public static FrontHost CreateExample(string configsDirectory, TextWriter output)
         {
             var host = new FrontHost(configsDirectory, output);
-            var products = new[] { ("Плов", 45000m), ("Самса", 12000m), ("Чай", 5000m), ("Доставка", 10000m), ("Сыр", 3000m), ("Компот", 8000m) };
+            var products = new (string Name, decimal Price)[] { ("Плов", 45000m), ("Самса", 12000m), ("Чай", 5000m), ("Доставка", 10000m), ("Сыр", 3000m), ("Компот", 8000m) };
             host.Menu.AddRange(products.Select((product, index) => new Product
             {
-                Id = Guid.Parse($"11111111-0000-4000-8000-{index + 1:D12}"), Name = product.Item1, Price = product.Item2, TaxPercent = 12
+                Id = Guid.Parse($"11111111-0000-4000-8000-{index + 1:D12}"), Name = product.Name, Price = product.Price, TaxPercent = 12
             }));
             host.PaymentTypes.AddRange(new[]
             {

@@ -29,7 +29,7 @@ namespace Plugin.Ixtano.App.Extensions.Click
 			var items = order.Items
 				.Where(item => !item.Deleted)
 				.SelectMany(item => RootItemToFiscalItems(item, organization))
-				.Where(item => !(item is null))
+				.Where(item => item != null)
 				.ToList();
 
 			return new FiscalRequest
